@@ -40,6 +40,7 @@ namespace MobiReg {
         private MenuItem mnu1;
         private MenuItem mnuRename;
         private MenuItem mnuAdvanced;
+        private MenuItem mnuSearchFind;
 
         private RegistryItem currentParent = RegistryItem.RootItem;
 
@@ -62,6 +63,7 @@ namespace MobiReg {
             CheckMenuExit();
 
             this.RefreshItems(null);
+            this.MainForm_Resize(null, null);
         }
 
         private void mnuExit_Click(object sender, EventArgs e) {
@@ -583,6 +585,7 @@ namespace MobiReg {
             this.menuItem7 = new MenuItem();
             this.mnuOptions = new MenuItem();
             this.mnuRefresh = new MenuItem();
+            this.mnuSearchFind = new MenuItem();
             this.mnu1 = new MenuItem();
             this.mnuAbout = new MenuItem();
             this.list = new ListView();
@@ -610,6 +613,7 @@ namespace MobiReg {
             this.mnuMenu.MenuItems.Add(this.mnu0);
             this.mnuMenu.MenuItems.Add(this.mnuAdvanced);
             this.mnuMenu.MenuItems.Add(this.mnuRefresh);
+            this.mnuMenu.MenuItems.Add(this.mnuSearchFind);
             this.mnuMenu.MenuItems.Add(this.mnu1);
             this.mnuMenu.MenuItems.Add(this.mnuAbout);
             this.mnuMenu.Text = "Menu";
@@ -715,6 +719,11 @@ namespace MobiReg {
             // 
             this.mnuRefresh.Text = "Refresh";
             this.mnuRefresh.Click += new EventHandler(this.mnuRefresh_Click);
+            // 
+            // mnuSearchFind
+            // 
+            this.mnuSearchFind.Text = "Find";
+            this.mnuSearchFind.Click += new EventHandler(this.mnuSearchFind_Click);
             // 
             // mnu1
             // 

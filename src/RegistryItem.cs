@@ -770,6 +770,7 @@ namespace MobiReg
                                 switch (this.ValueKind)
                                 {
                                     case RegistryValueKind.String:
+                                    case RegistryValueKind.ExpandString:
                                         byte[] stringBuf = new byte[valueBufSize];
                                         ret = NativeMethods.RegQueryValueEx(keyPtr, valueName, IntPtr.Zero, ref valueKind, stringBuf, ref valueBufSize);
                                         if (ret == NativeMethods.ERROR_SUCCESS)
@@ -843,19 +844,6 @@ namespace MobiReg
                                             string[] result = new string[stringParts.Length - 2];
                                             Array.Copy(stringParts, result, result.Length);
                                             return result;
-                                        }
-                                        else
-                                        {
-                                            throw new InvalidOperationException(String.Format("Error ({0}) reading value.", ret));
-                                        }
-                                    case RegistryValueKind.ExpandString:
-                                        byte[] expandStringBuf = new byte[valueBufSize];
-                                        ret = NativeMethods.RegQueryValueEx(keyPtr, valueName, IntPtr.Zero, ref valueKind, expandStringBuf, ref valueBufSize);
-                                        if (ret == NativeMethods.ERROR_SUCCESS)
-                                        {
-                                            // Unlike the plain string case, no trailing terminator
-                                            // is removed here.
-                                            return Encoding.Unicode.GetString(expandStringBuf, 0, valueBufSize);
                                         }
                                         else
                                         {
