@@ -126,36 +126,32 @@ static HKEY new_handle(char *folder) {
     return i + 1;
 }
 
-uint32_t RegOpenKeyExW(HKEY key, const WCHAR *subkey, void *options, int32_t access, HKEY *result) {
+/* Opens a subkey, making its folders first when asked to create it. */
+static uint32_t open_key(HKEY key, const WCHAR *subkey, int create, HKEY *result) {
     char *folder = subkey_folder(key, subkey);
     struct stat st;
     *result = 0;
     if (folder == NULL) {
         return ERROR_INVALID_HANDLE;
     }
+    if (create) {
+        make_folders(folder);
+    }
     if (stat(folder, &st) != 0 || !S_ISDIR(st.st_mode)) {
         free(folder);
-        return ERROR_FILE_NOT_FOUND;
+        return create ? ERROR_ACCESS_DENIED : ERROR_FILE_NOT_FOUND;
     }
     *result = new_handle(folder);
     return ERROR_SUCCESS;
 }
 
+uint32_t RegOpenKeyExW(HKEY key, const WCHAR *subkey, void *options, int32_t access, HKEY *result) {
+    return open_key(key, subkey, 0, result);
+}
+
 uint32_t RegCreateKeyExW(HKEY key, const WCHAR *subkey, void *reserved, void *keyClass, void *options,
                          void *access, void *security, HKEY *result) {
-    char *folder = subkey_folder(key, subkey);
-    struct stat st;
-    *result = 0;
-    if (folder == NULL) {
-        return ERROR_INVALID_HANDLE;
-    }
-    make_folders(folder);
-    if (stat(folder, &st) != 0 || !S_ISDIR(st.st_mode)) {
-        free(folder);
-        return ERROR_ACCESS_DENIED;
-    }
-    *result = new_handle(folder);
-    return ERROR_SUCCESS;
+    return open_key(key, subkey, 1, result);
 }
 
 uint32_t RegCloseKey(HKEY key) {
