@@ -103,7 +103,7 @@ namespace MobiReg
         {
             int sepPos = fullKeyPath.IndexOf('\\');
             if (sepPos > 0)
-                return fullKeyPath.Remove(0, sepPos);
+                return fullKeyPath.Remove(0, sepPos + 1);
             else
                 return null;
         }

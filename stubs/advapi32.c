@@ -26,6 +26,7 @@
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_HANDLE 6
+#define ERROR_BAD_PATHNAME 161
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 
@@ -126,11 +127,15 @@ static HKEY new_handle(char *folder) {
     return i + 1;
 }
 
-/* Opens a subkey, making its folders first when asked to create it. */
+/* Opens a subkey, making its folders first when asked to create it. As in Windows, a subkey may
+ * not begin with a backslash. */
 static uint32_t open_key(HKEY key, const WCHAR *subkey, int create, HKEY *result) {
-    char *folder = subkey_folder(key, subkey);
     struct stat st;
     *result = 0;
+    if (subkey != NULL && subkey[0] == '\\') {
+        return ERROR_BAD_PATHNAME;
+    }
+    char *folder = subkey_folder(key, subkey);
     if (folder == NULL) {
         return ERROR_INVALID_HANDLE;
     }

@@ -62,12 +62,17 @@ namespace MobiReg.Tests {
                     Get<MenuItem>(form, "mnuExport").PerformClick();
                 }
                 this.Key.Delete();
+                // An error is answered and the dialog closed, so that the test fails and does not hang.
+                string message = null;
+                using (OnMessageBox(shown => message = shown, DialogResult.OK))
                 using (OnDialog("ImportForm", dialog => {
                     Control(dialog, "txtFile").Text = this.file;
                     Click(dialog, 0);
+                    dialog.Close();
                 })) {
                     Get<MenuItem>(form, "mnuImport").PerformClick();
                 }
+                Assert.Null(message);
             }
             Assert.Contains("\"d\"=dword:0000002a", File.ReadAllLines(this.file));
             Assert.Equal(before, Dump(this.Key).ToArray());
