@@ -172,7 +172,8 @@ namespace MobiReg
             try
             {
                 uint result = NativeMethods.RegOpenKeyEx(hivePtr, keyPath, IntPtr.Zero, NativeMethods.KEY_READ | NativeMethods.KEY_WRITE, out rkey);
-                // The value is written only when the key opens with both read and write access.
+                // The value is written only when the key opens with both read and write access;
+                // otherwise the error is thrown.
                 if (result == NativeMethods.ERROR_SUCCESS)
                 {
                     result = NativeMethods.RegSetValueEx(rkey, valueName, IntPtr.Zero, type, bytes, bytes.Length);
@@ -182,6 +183,10 @@ namespace MobiReg
                             valueName, fullKeyPath
                             ));
                 }
+                else
+                    throw new InvalidOperationException(string.Format(
+                        "Error ({0}) opening key \"{1}\".", result, fullKeyPath
+                        ));
             }
             finally
             {

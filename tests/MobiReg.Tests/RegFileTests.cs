@@ -86,6 +86,11 @@ namespace MobiReg.Tests {
         }
 
         [Fact]
+        public void SetValueReportsAKeyItCannotOpen() {
+            Assert.Throws<InvalidOperationException>(() => RegistryCreator.SetValue(this.Key.FullKeyPath + "\\missing", "v", "\"text\""));
+        }
+
+        [Fact]
         public void ImportReportsAValueItCannotParse() {
             File.WriteAllText(this.file, "Windows Registry Editor Version 5.00\r\n\r\n[" + this.Key.FullKeyPath + "]\r\n\"Bad\"=nothing\r\n");
             Assert.Equal("Cannot parse value \"nothing\".", Import());
