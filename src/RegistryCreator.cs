@@ -56,7 +56,8 @@ namespace MobiReg
                             IntPtr.Zero,
                             IntPtr.Zero,
                             IntPtr.Zero,
-                            out rkeyOwn
+                            out rkeyOwn,
+                            IntPtr.Zero
                             );
                         if (resultOwn != NativeMethods.ERROR_SUCCESS)
                             throw new InvalidOperationException(
@@ -242,7 +243,7 @@ namespace MobiReg
             internal static extern UInt32 WinCERegSetValueEx(IntPtr hKey, string lpValueName, IntPtr Reserved, RegistryValueKind dwType, byte[] lpData, Int32 cbData);
 
             [DllImport("coredll.dll", CharSet = CharSet.Unicode, EntryPoint = "RegCreateKeyEx")]
-            internal static extern UInt32 WinCERegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult);
+            internal static extern UInt32 WinCERegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition);
 
             [DllImport("advapi32.dll", CharSet = CharSet.Unicode, EntryPoint="RegCloseKey")]
             internal static extern UInt32 Win32RegCloseKey(IntPtr hKey);
@@ -254,7 +255,7 @@ namespace MobiReg
             internal static extern UInt32 Win32RegSetValueEx(IntPtr hKey, string lpValueName, IntPtr Reserved, RegistryValueKind dwType, byte[] lpData, Int32 cbData);
 
             [DllImport("advapi32.dll", CharSet = CharSet.Unicode, EntryPoint = "RegCreateKeyEx")]
-            internal static extern UInt32 Win32RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult);
+            internal static extern UInt32 Win32RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition);
 
             /// <summary>
             /// Each call checks the platform and picks coredll.dll on Windows CE or advapi32.dll on
@@ -284,12 +285,12 @@ namespace MobiReg
                     return Win32RegSetValueEx(hKey, lpValueName, Reserved, dwType, lpData, cbData);
             }
 
-            internal static UInt32 RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult)
+            internal static UInt32 RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition)
             {
                 if (Environment.OSVersion.Platform == PlatformID.WinCE)
-                    return WinCERegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult);
+                    return WinCERegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult, lpdwDisposition);
                 else
-                    return Win32RegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult);
+                    return Win32RegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult, lpdwDisposition);
             }
         }
     }

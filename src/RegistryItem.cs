@@ -139,7 +139,7 @@ namespace MobiReg
             [DllImport("coredll.dll", EntryPoint = "RegDeleteKey", CharSet = CharSet.Unicode)]
             internal static extern uint WinCERegDeleteKey(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey);
             [DllImport("coredll.dll", EntryPoint = "RegCreateKeyEx", CharSet = CharSet.Unicode)]
-            internal static extern uint WinCERegCreateKeyEx(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult);
+            internal static extern uint WinCERegCreateKeyEx(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition);
             [DllImport("advapi32.dll", EntryPoint = "RegCloseKey", CharSet = CharSet.Unicode)]
             internal static extern uint Win32RegCloseKey(IntPtr hKey);
             [DllImport("advapi32.dll", EntryPoint = "RegEnumKeyEx", CharSet = CharSet.Unicode)]
@@ -171,7 +171,7 @@ namespace MobiReg
             [DllImport("advapi32.dll", EntryPoint = "RegDeleteKey", CharSet = CharSet.Unicode)]
             internal static extern uint Win32RegDeleteKey(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey);
             [DllImport("advapi32.dll", EntryPoint = "RegCreateKeyEx", CharSet = CharSet.Unicode)]
-            internal static extern uint Win32RegCreateKeyEx(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult);
+            internal static extern uint Win32RegCreateKeyEx(IntPtr hKey, [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition);
             internal static uint RegCloseKey(IntPtr hKey) {
                 // Environment.OSVersion.Platform is checked on every call instead of once. Calling
                 // the advapi32 entry on a device, or the coredll entry on a desktop, would fail to
@@ -285,11 +285,11 @@ namespace MobiReg
                     return Win32RegDeleteKey(hKey, lpSubKey);
                 }
             }
-            internal static uint RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult) {
+            internal static uint RegCreateKeyEx(IntPtr hKey, string lpSubKey, IntPtr Reserved, IntPtr lpClass, IntPtr dwOptions, IntPtr samDesired, IntPtr lpSecurityAttributes, out IntPtr phkResult, IntPtr lpdwDisposition) {
                 if (Environment.OSVersion.Platform == PlatformID.WinCE) {
-                    return WinCERegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult);
+                    return WinCERegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult, lpdwDisposition);
                 } else {
-                    return Win32RegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult);
+                    return Win32RegCreateKeyEx(hKey, lpSubKey, Reserved, lpClass, dwOptions, samDesired, lpSecurityAttributes, out phkResult, lpdwDisposition);
                 }
             }
             /// <summary>
@@ -1186,7 +1186,7 @@ namespace MobiReg
                 if (ret == NativeMethods.ERROR_SUCCESS)
                 {
                     IntPtr newKeyPtr = IntPtr.Zero;
-                    ret = NativeMethods.RegCreateKeyEx(keyPtr, name, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out newKeyPtr);
+                    ret = NativeMethods.RegCreateKeyEx(keyPtr, name, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out newKeyPtr, IntPtr.Zero);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         // The new key's handle is closed right away. The returned item stores only

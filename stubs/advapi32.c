@@ -155,7 +155,7 @@ uint32_t RegOpenKeyExW(HKEY key, const WCHAR *subkey, void *options, int32_t acc
 }
 
 uint32_t RegCreateKeyExW(HKEY key, const WCHAR *subkey, void *reserved, void *keyClass, void *options,
-                         void *access, void *security, HKEY *result) {
+                         void *access, void *security, HKEY *result, uint32_t *disposition) {
     return open_key(key, subkey, 1, result);
 }
 
