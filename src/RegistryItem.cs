@@ -620,12 +620,12 @@ namespace MobiReg
                     RegistryItem valueItem = new RegistryItem(this, this.HivePtr, keyPath, valueNameString, valueKind);
                     // A value counts as the default value when its name is empty. It also counts
                     // as default when it is a string or expandable string named "Default" whose
-                    // text equals what the placeholder reads. Either way it is relabelled
-                    // "(Default)" and the placeholder is dropped, so only one default entry
-                    // appears.
+                    // text equals what the placeholder reads, while the placeholder is still
+                    // there. Either way it is relabelled "(Default)" and the placeholder is
+                    // dropped, so only one default entry appears.
                     if (valueNameString.Length == 0 ||
                         (valueItem.ValueKind == RegistryValueKind.String || valueItem.ValueKind == RegistryValueKind.ExpandString) &&
-                        String.Compare(valueNameString, "Default") == 0 &&
+                        String.Compare(valueNameString, "Default") == 0 && defaultValueItem != null &&
                         String.Compare(defaultValueItem.Value as string, valueItem.Value as string, StringComparison.InvariantCulture) == 0)
                     {
                         valueItem.SetValueName("");

@@ -38,8 +38,11 @@ namespace MobiReg.Tests {
             this.Key.CreateNewKey("b");
             SetValue(this.Key, "z", RegistryValueKind.String, "text");
             SetValue(this.Key, "a", RegistryValueKind.DWord, 5u);
+            // A value named "Default" after the stored default value is listed under its own name.
+            SetValue(this.Key, "", RegistryValueKind.String, "text");
+            SetValue(this.Key, "Default", RegistryValueKind.String, "text");
             using (MainForm form = StartAtKey()) {
-                Assert.Equal(new[] { "b", "(Default)", "a", "z" }, Texts(form));
+                Assert.Equal(new[] { "b", "(Default)", "a", "Default", "z" }, Texts(form));
                 Select(form, "z");
                 Get<MenuItem>(form, "mnuRefresh").PerformClick();
                 Assert.Equal("z", Selected(form).Text);
