@@ -836,12 +836,16 @@ namespace MobiReg
                                         if (ret == NativeMethods.ERROR_SUCCESS)
                                         {
                                             // A multi-string is null-separated and ends with an
-                                            // extra null. Split therefore gives two trailing empty
-                                            // parts, which are dropped. For example, "a\0b\0\0"
-                                            // splits into ["a","b","",""] and gives ["a","b"].
+                                            // extra null. Split therefore gives up to two trailing
+                                            // empty parts, which are dropped. For example, "a\0b\0\0"
+                                            // splits into ["a","b","",""] and gives ["a","b"], and
+                                            // "a\0" or no data at all lose just their empty parts.
                                             string resultStr = Encoding.Unicode.GetString(multistringBuf, 0, valueBufSize);
                                             string[] stringParts = resultStr.Split(new char[] { '\0' });
-                                            string[] result = new string[stringParts.Length - 2];
+                                            int count = stringParts.Length;
+                                            for (int drop = 0; drop < 2 && count > 0 && stringParts[count - 1].Length == 0; ++drop)
+                                                --count;
+                                            string[] result = new string[count];
                                             Array.Copy(stringParts, result, result.Length);
                                             return result;
                                         }

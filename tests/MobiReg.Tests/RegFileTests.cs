@@ -86,6 +86,14 @@ namespace MobiReg.Tests {
         }
 
         [Fact]
+        public void ImportReadsAMultiStringWithNoDataOrOneTerminator() {
+            File.WriteAllText(this.file, "[" + this.Key.FullKeyPath + "]\r\n\"none\"=hex(7):\r\n\"one\"=hex(7):61,00,00,00\r\n");
+            Assert.Null(Import());
+            Assert.Empty((string[])Find(this.Key, "none").Value);
+            Assert.Equal(new[] { "a" }, (string[])Find(this.Key, "one").Value);
+        }
+
+        [Fact]
         public void SetValueReportsAKeyItCannotOpen() {
             Assert.Throws<InvalidOperationException>(() => RegistryCreator.SetValue(this.Key.FullKeyPath + "\\missing", "v", "\"text\""));
         }
