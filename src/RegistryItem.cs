@@ -506,7 +506,7 @@ namespace MobiReg
         {
             get
             {
-                return new RegistryItem(null, IntPtr.Zero, null, null, RegistryValueKind.Unknown); ;
+                return new RegistryItem(null, IntPtr.Zero, null, null, RegistryValueKind.Unknown);
             }
         }
 
@@ -542,7 +542,7 @@ namespace MobiReg
                 {
                     // The key is opened read-only by its path relative to the hive. The handle is
                     // closed in finally even when enumeration throws.
-                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)NativeMethods.KEY_READ, out keyPtr);
+                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ, out keyPtr);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         return GetSubitems(keyPtr, this.KeyPath, sort);
@@ -556,7 +556,7 @@ namespace MobiReg
                 {
                     if (keyPtr != IntPtr.Zero)
                     {
-                        uint ret = NativeMethods.RegCloseKey(keyPtr);
+                        NativeMethods.RegCloseKey(keyPtr);
                     }
                 }
             }
@@ -694,7 +694,7 @@ namespace MobiReg
                 IntPtr keyPtr = IntPtr.Zero;
                 try
                 {
-                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)NativeMethods.KEY_READ, out keyPtr);
+                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ, out keyPtr);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         string valueName = this.ValueName;
@@ -715,7 +715,7 @@ namespace MobiReg
                 {
                     if (keyPtr != IntPtr.Zero)
                     {
-                        uint ret = NativeMethods.RegCloseKey(keyPtr);
+                        NativeMethods.RegCloseKey(keyPtr);
                     }
                 }
             }
@@ -754,7 +754,7 @@ namespace MobiReg
                 IntPtr keyPtr = IntPtr.Zero;
                 try
                 {
-                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)NativeMethods.KEY_READ, out keyPtr);
+                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ, out keyPtr);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         string valueName = this.ValueName;
@@ -879,7 +879,7 @@ namespace MobiReg
                 {
                     if (keyPtr != IntPtr.Zero)
                     {
-                        uint ret = NativeMethods.RegCloseKey(keyPtr);
+                        NativeMethods.RegCloseKey(keyPtr);
                     }
                 }
             }
@@ -891,7 +891,7 @@ namespace MobiReg
                     if (this.IsValueName == false) throw new InvalidOperationException("Item must be of value kind.");
                     // The key is opened for both read and write. A key path that cannot be opened
                     // throws before anything is written.
-                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)(NativeMethods.KEY_READ | NativeMethods.KEY_WRITE), out keyPtr);
+                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ | NativeMethods.KEY_WRITE, out keyPtr);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         string valueName = this.ValueName;
@@ -955,7 +955,7 @@ namespace MobiReg
                 {
                     if (keyPtr != IntPtr.Zero)
                     {
-                        uint ret = NativeMethods.RegCloseKey(keyPtr);
+                        NativeMethods.RegCloseKey(keyPtr);
                     }
                 }
                 // The new-value flag is cleared only after a write that succeeded. Any exception
@@ -1113,7 +1113,7 @@ namespace MobiReg
                 IntPtr keyPtr = IntPtr.Zero;
                 try
                 {
-                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)(NativeMethods.KEY_READ | NativeMethods.KEY_WRITE), out keyPtr);
+                    uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ | NativeMethods.KEY_WRITE, out keyPtr);
                     if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         ret = NativeMethods.RegDeleteValue(keyPtr, this.ValueName);
@@ -1131,7 +1131,7 @@ namespace MobiReg
                 {
                     if (keyPtr != IntPtr.Zero)
                     {
-                        uint ret = NativeMethods.RegCloseKey(keyPtr);
+                        NativeMethods.RegCloseKey(keyPtr);
                     }
                 }
             }
@@ -1186,7 +1186,7 @@ namespace MobiReg
             try
             {
                 // For a hive, KeyPath is null, so the hive handle itself is opened as the parent.
-                uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, (int)(NativeMethods.KEY_READ | NativeMethods.KEY_WRITE), out keyPtr);
+                uint ret = NativeMethods.RegOpenKeyEx(this.HivePtr, this.KeyPath, IntPtr.Zero, NativeMethods.KEY_READ | NativeMethods.KEY_WRITE, out keyPtr);
                 if (ret == NativeMethods.ERROR_SUCCESS)
                 {
                     IntPtr newKeyPtr = IntPtr.Zero;
@@ -1196,7 +1196,7 @@ namespace MobiReg
                         // The new key's handle is closed right away. The returned item stores only
                         // the path and reopens the key whenever it is needed.
                         NativeMethods.RegCloseKey(newKeyPtr);
-                        return new RegistryItem(this, this.HivePtr, GetFullPath(this.KeyPath, name), null, RegistryValueKind.Unknown); ;
+                        return new RegistryItem(this, this.HivePtr, GetFullPath(this.KeyPath, name), null, RegistryValueKind.Unknown);
                     }
                     else
                     {
@@ -1212,7 +1212,7 @@ namespace MobiReg
             {
                 if (keyPtr != IntPtr.Zero)
                 {
-                    uint ret = NativeMethods.RegCloseKey(keyPtr);
+                    NativeMethods.RegCloseKey(keyPtr);
                 }
             }
         }
