@@ -577,16 +577,16 @@ namespace MobiReg
             {
                 // The size is reset on every pass because the call overwrites it with the returned
                 // name length. Reusing it would shrink the buffer for the next key.
-                int valueNameSize = 256;
-                StringBuilder valueName = new StringBuilder(valueNameSize);
-                uint ret = NativeMethods.RegEnumKey(parentPtr, i, valueName, ref valueNameSize);
+                int keyNameSize = 256;
+                StringBuilder keyName = new StringBuilder(keyNameSize);
+                uint ret = NativeMethods.RegEnumKey(parentPtr, i, keyName, ref keyNameSize);
                 if (ret == NativeMethods.ERROR_SUCCESS)
                 {
                     // Keys with empty names are skipped so that no child item ends up with an
                     // empty label.
-                    if (valueName.Length > 0)
+                    if (keyName.Length > 0)
                     {
-                        subitems.Add(new RegistryItem(this, this.HivePtr, GetFullPath(keyPath, valueName.ToString()), null, RegistryValueKind.Unknown));
+                        subitems.Add(new RegistryItem(this, this.HivePtr, GetFullPath(keyPath, keyName.ToString()), null, RegistryValueKind.Unknown));
                     }
                 }
                 else if (ret == NativeMethods.ERROR_NO_MORE_ITEMS)
@@ -1011,11 +1011,11 @@ namespace MobiReg
                     // Spaces are removed, and every two hex digits make one byte, so "0A FF"
                     // becomes {0x0A, 0xFF}. An odd digit count makes Substring throw, and a
                     // non-hex pair makes byte.Parse throw. In both cases nothing is written.
-                    string newValue2 = newValue.Replace(" ", "");
+                    string hexDigits = newValue.Replace(" ", "");
                     List<byte> parts = new List<byte>();
-                    for (int i = 0; i < newValue2.Length; i = i + 2)
+                    for (int i = 0; i < hexDigits.Length; i = i + 2)
                     {
-                        string byteString = newValue2.Substring(i, 2);
+                        string byteString = hexDigits.Substring(i, 2);
                         parts.Add(byte.Parse(byteString, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
                     }
                     this.Value = parts.ToArray();
