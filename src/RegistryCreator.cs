@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
-using WinForms = System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using System.Data;
 using Microsoft.Win32; // <-- to infer RegistryValueKind
 
 namespace MobiReg
@@ -131,16 +128,16 @@ namespace MobiReg
             else if (valueString.StartsWith("dword:"))
             {
                 type = RegistryValueKind.DWord;
-                byte lll = byte.Parse(valueString.Substring("dword:".Length + 0, 2), System.Globalization.NumberStyles.HexNumber);
-                byte ll = byte.Parse(valueString.Substring("dword:".Length + 2, 2), System.Globalization.NumberStyles.HexNumber);
-                byte l = byte.Parse(valueString.Substring("dword:".Length + 4, 2), System.Globalization.NumberStyles.HexNumber);
-                byte h = byte.Parse(valueString.Substring("dword:".Length + 6, 2), System.Globalization.NumberStyles.HexNumber);
+                byte byte3 = byte.Parse(valueString.Substring("dword:".Length + 0, 2), System.Globalization.NumberStyles.HexNumber);
+                byte byte2 = byte.Parse(valueString.Substring("dword:".Length + 2, 2), System.Globalization.NumberStyles.HexNumber);
+                byte byte1 = byte.Parse(valueString.Substring("dword:".Length + 4, 2), System.Globalization.NumberStyles.HexNumber);
+                byte byte0 = byte.Parse(valueString.Substring("dword:".Length + 6, 2), System.Globalization.NumberStyles.HexNumber);
 
                 // Export text writes the dword most significant byte first, while the registry
                 // stores it least significant byte first, so the pairs are reversed. For example,
                 // "dword:12345678" becomes { 0x78, 0x56, 0x34, 0x12 }. Fewer than eight hex digits
                 // after the prefix makes Substring throw.
-                bytes = new byte[] { h, l, ll, lll };
+                bytes = new byte[] { byte0, byte1, byte2, byte3 };
             }
             else if (valueString.StartsWith("hex(b):"))
             {
@@ -199,10 +196,10 @@ namespace MobiReg
         /// <summary>
         /// Parses comma-separated hex bytes such as "de,ad,00" into a byte array.
         /// </summary>
-        private static byte[] DecodeBytes(string intValues)
+        private static byte[] DecodeBytes(string hexValues)
         {
-            System.Collections.Generic.List<byte> values = new System.Collections.Generic.List<byte>();
-            foreach (string bytesSplit in intValues.Split(','))
+            List<byte> values = new List<byte>();
+            foreach (string bytesSplit in hexValues.Split(','))
             {
                 string bs = bytesSplit.Trim();
                 // Empty entries are skipped, so a trailing comma or stray spaces are harmless. For
