@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Collections; using System.Windows.Forms;
+using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using System.Diagnostics; using System.Globalization;
+using System.Globalization;
 
 namespace MobiReg
 {
