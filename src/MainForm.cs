@@ -30,7 +30,7 @@ namespace MobiReg {
         private MenuItem mnuDelete;
         private MenuItem mnuImport;
         private MenuItem mnuExport;
-        private MenuItem menuItem7;
+        private MenuItem mnuAdvanced0;
         private ListView list;
         private ImageList images;
         private ColumnHeader list_colText;
@@ -231,14 +231,14 @@ namespace MobiReg {
             RegistryItem[] items = currentParent.GetSubitems();
             this.list.BeginUpdate();
 
-            for (int count = 0; count < items.Length; count++) {
-                this.list.Items.Add(items[count]);
+            for (int i = 0; i < items.Length; i++) {
+                this.list.Items.Add(items[i]);
                 // Items are fetched again on every refresh, so the old selection is found by
                 // Equals rather than by reference. If nothing equals it, as after a delete, no
                 // item ends up selected. The first item is selected only when null was passed.
-                if (selectedItem != null && (items[count]).Equals(selectedItem)) {
-                    items[count].Selected = true;
-                    items[count].Focused = true;
+                if (selectedItem != null && items[i].Equals(selectedItem)) {
+                    items[i].Selected = true;
+                    items[i].Focused = true;
                 }
 
             }
@@ -582,7 +582,7 @@ namespace MobiReg {
             this.mnuAdvanced = new MenuItem();
             this.mnuImport = new MenuItem();
             this.mnuExport = new MenuItem();
-            this.menuItem7 = new MenuItem();
+            this.mnuAdvanced0 = new MenuItem();
             this.mnuOptions = new MenuItem();
             this.mnuRefresh = new MenuItem();
             this.mnuSearchFind = new MenuItem();
@@ -692,7 +692,7 @@ namespace MobiReg {
             // 
             this.mnuAdvanced.MenuItems.Add(this.mnuImport);
             this.mnuAdvanced.MenuItems.Add(this.mnuExport);
-            this.mnuAdvanced.MenuItems.Add(this.menuItem7);
+            this.mnuAdvanced.MenuItems.Add(this.mnuAdvanced0);
             this.mnuAdvanced.MenuItems.Add(this.mnuOptions);
             this.mnuAdvanced.Text = "Advanced";
             // 
@@ -706,9 +706,9 @@ namespace MobiReg {
             this.mnuExport.Text = "Export";
             this.mnuExport.Click += new EventHandler(this.mnuExport_Click);
             // 
-            // menuItem7
+            // mnuAdvanced0
             // 
-            this.menuItem7.Text = "-";
+            this.mnuAdvanced0.Text = "-";
             // 
             // mnuOptions
             // 
